@@ -160,7 +160,7 @@ namespace ZaldeNex
 					sb.Append("보내기 실패");
 				else if(file.GetStatus() == FileStatus.SEND_FRIEND_CANCEL)
 					sb.Append("상대방이 받는 중 취소");
-				else if(file.GetStatus() == FileStatus.SEND_READY_TO_TRANSFER)
+				else if(file.GetStatus() == FileStatus.SEND_FRIEND_NOT_SELECT)
 					sb.Append("상대방이 요청 수락 전");
 				else if(file.GetStatus() == FileStatus.SEND_FRIEND_REJECT)
 					sb.Append("상대방이 받기 거절");

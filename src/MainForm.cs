@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using ZaldeNex.Entity;
-using ZaldeNex.Event;
 using ZaldeNex.Util;
 using System.Collections.Generic;
 namespace ZaldeNex
@@ -44,6 +43,7 @@ namespace ZaldeNex
         //////////////////////////////
         //기본 Option
         public string defaultURL;
+        public string loginServer;
         public bool useDefaultConnect;
         public String id1;
         public String id2;

@@ -138,7 +138,7 @@ namespace ZaldeNex
 
 			try
 			{
-				IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(LOGIN_IP), LOGIN_PORT);
+				IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(((ZaldeNex.MainForm) this.listener).loginServer), LOGIN_PORT);
 				s = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
 				s.Connect(localEP);
 				this.listener.NetworkEvent(LOGIN_SERVER, null, null);

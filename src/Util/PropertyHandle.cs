@@ -10,13 +10,13 @@ namespace ZaldeNex.Util
 	public class PropertyHandle
 	{
 		private const string propertyFile = "property.txt";
-		private int PROPERTY_COUNT = 9;
+		private int PROPERTY_COUNT = 10;
 		private string [,] propertyList;
 		private MainForm main;
 
 		public PropertyHandle(MainForm main)
 		{
-			propertyList = new String [9,3];
+			propertyList = new String [10,3];
 			propertyList[0,0] = "DefaultConnectURL";
 			propertyList[0,1] = "http://chat.example/ZaldeNex.dummy";
 			propertyList[0,2] = "";
@@ -53,6 +53,10 @@ namespace ZaldeNex.Util
 			propertyList[8,1] = "10";
 			propertyList[8,2] = "";
 
+			propertyList[9,0] = "LoginServer";
+			propertyList[9,1] = "203.0.113.10";
+			propertyList[9,2] = "";
+
 			this.main = main;
 		}	
 		private void AssignVariable()
@@ -65,6 +69,7 @@ namespace ZaldeNex.Util
 			main.howToFriendNameShow = int.Parse(propertyList[5,2]);
 			main.howToGrouping = int.Parse(propertyList[6,2]);
 			main.soundPlay = propertyList[7,2].ToLower() == "on" ? true : false;
+			main.loginServer = propertyList[9,2];
 
 			try
 			{
@@ -87,6 +92,7 @@ namespace ZaldeNex.Util
 			propertyList[6,2] = main.howToGrouping + "";
 			propertyList[7,2] = (main.soundPlay ? "On" : "Off");
 			propertyList[8,2] = main.FontSize + "";
+			propertyList[9,2] = main.loginServer;
 		}
 
 		public void LoadProperty()

@@ -95,7 +95,8 @@ namespace ZaldeNex.Util
 		{
 			if(player != null)
 			{
-				System.Runtime.InteropServices.Marshal.FinalReleaseComObject(player);
+				if(System.Runtime.InteropServices.Marshal.IsComObject(player))
+					System.Runtime.InteropServices.Marshal.FinalReleaseComObject(player);
 				player = null;
 				System.GC.Collect();
 			}
