@@ -385,6 +385,33 @@ namespace ZaldeNex
 		}
 
 		/// <summary>
+		/// 받기 요청(REQC NEW)에 대한 응답 전송
+		/// </summary>
+		/// <param name="file"></param>
+		public void SendREQCRES(SendFile file)
+		{
+			IPAddress[] addressList = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
+
+			StringBuilder str = new StringBuilder();
+			str.Append("REQC RES ");
+			str.Append(addressList[0].ToString() + ":5004 ");
+			str.Append(file.GetDPCookie() + "\r\n");
+
+			string commend = str.ToString();
+
+			str = new StringBuilder();
+			str.Append("CTOC ");
+			str.Append(this.trid++ + " ");
+			str.Append(file.friend.id + " ");
+			str.Append("N ");
+			str.Append(Encoding.UTF8.GetBytes(commend).Length);
+			str.Append("\r\n");
+			str.Append(commend);
+
+			this.SendWithoutLine(this.socket, str.ToString());
+		}
+
+		/// <summary>
 		/// 파일전송 중지
 		/// </summary>
 		/// <param name="file"></param>
@@ -588,6 +615,7 @@ namespace ZaldeNex
 								strArray = this.remainData.Split(new char[] { ' ' });
 								ZaldeNex.SendFile.CURRENT_FILE.SetIPInfo(strArray[2]);
 								ZaldeNex.SendFile.CURRENT_FILE.SetDPCookie(strArray[3]);
+								this.SendREQCRES(ZaldeNex.SendFile.CURRENT_FILE);
 							}
 							// 파일 전송, 받기 시작 명령
 							else if (this.receivedString.IndexOf("REQC RES") != -1)
