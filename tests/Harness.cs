@@ -309,6 +309,25 @@ namespace ZaldeNex.Tests
 			return chat;
 		}
 
+		/// <summary>
+		/// Opens a room, invites the client's user into it, and waits until the client is in.
+		/// </summary>
+		public Wire InviteClient(string to, out ChatForm form)
+		{
+			string[] room;
+			Wire chat = OpenChat(out room);
+			SendCtoc(to, "INVT " + Id + " " + string.Join(" ", room));
+			Ui.WaitFor(() => Friend(Id).chatForm != null && Friend(Id).chatForm.chattingList.Contains(Id), "the chat window");
+			form = Friend(Id).chatForm;
+			chat.Expect("JOIN");
+			return chat;
+		}
+
+		public static ZaldeNex.Entity.Friend Friend(string id)
+		{
+			return ZaldeNex.Entity.Friend.GetFriendByID(id);
+		}
+
 		public void Dispose()
 		{
 			Main.Dispose();

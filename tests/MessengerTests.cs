@@ -7,6 +7,8 @@ namespace ZaldeNex.Tests
 {
 	public class MessengerTests : IClassFixture<StandIn>
 	{
+		private const string Minsu = "minsu@example.com", Jiyoung = "jiyoung@example.com";
+
 		[Fact]
 		public void StartsOnTheLoginView()
 		{
@@ -23,15 +25,166 @@ namespace ZaldeNex.Tests
 		{
 			Ui.Run(() =>
 			{
-				using (new RawUser("jiyoung@example.com", "jiyoung123", 'A'))
+				using (new RawUser(Jiyoung, "jiyoung123", 'A'))
 				{
 					MainForm main = Client.Login("minsu", "minsu123");
 					TreeView tree = Ui.Field<TreeView>(main, "friendListView");
 					Assert.Equal(new[] { "친구 (1)", "회사 동료 (0)" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
 					Assert.Equal(new[] { "이지영 이지영" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
-					Assert.Equal('A', Friend.GetFriendByID("jiyoung@example.com").status);
+					Assert.Equal('A', Friend.GetFriendByID(Jiyoung).status);
 					Assert.Equal('X', Friend.GetFriendByID("hojun@example.com").status);
 					Assert.Equal("민수 입니다", Ui.Field<Label>(main, "nickLabel").Text);
+				}
+			});
+		}
+
+		[Fact]
+		public void WrongPasswordLogsNobodyIn()
+		{
+			Ui.Run(() =>
+			{
+				MainForm main = Client.Login("minsu", "wrong");
+				Assert.Null(User.LoginUser);
+				Assert.Contains(main.loginPanel, main.Controls.Cast<Control>());
+				Assert.Contains(Ui.Messages, m => m.Contains("로그인 실패"));
+			});
+		}
+
+		[Fact]
+		public void StatusChangeReachesFriendsAndComesBackAsTheTitleStatus()
+		{
+			Ui.Run(() =>
+			{
+				using (RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123"))
+				{
+					MainForm main = Client.Login("minsu", "minsu123");
+					Ui.Click(main, "statusAmenu");
+					jiyoung.Main.Expect("NTFY 0 " + Minsu + " A");
+					Ui.WaitFor(() => Ui.Field<MenuItem>(main, "statusAmenu").Checked, "the status menu");
+					Assert.Equal('A', User.LoginUser.status);
+					Assert.False(Ui.Field<MenuItem>(main, "statusOmenu").Checked);
+				}
+			});
+		}
+
+		[Fact]
+		public void FriendStatusNickAndLeavingArrive()
+		{
+			Ui.Run(() =>
+			{
+				RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123");
+				MainForm main = Client.Login("minsu", "minsu123");
+				Friend friend = Friend.GetFriendByID(Jiyoung);
+				TreeNode group = friend.owner.node;
+
+				jiyoung.Send("ONST # B 0");
+				Ui.WaitFor(() => friend.status == 'B' && friend.node.ImageIndex == 1, "NTFY");
+
+				jiyoung.Send("CNIK # 새%20별명");
+				Ui.WaitFor(() => friend.node.Text == "이지영 새 별명", "NNIK");
+
+				jiyoung.Dispose();
+				Ui.WaitFor(() => friend.status == 'X', "the friend going offline");
+				Ui.WaitFor(() => group.Text == "친구 (0)" && group.Nodes.Count == 0, "the group count");
+			});
+		}
+
+		[Fact]
+		public void MemoSentReachesTheOtherUserWhole()
+		{
+			Ui.Run(() =>
+			{
+				using (RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123"))
+				{
+					MainForm main = Client.Login("minsu", "minsu123");
+					Ui.Field<TreeView>(main, "friendListView").SelectedNode = Friend.GetFriendByID(Jiyoung).node;
+					Ui.Click(main, "memoMenu");
+					MemoSendForm form = Application.OpenForms.OfType<MemoSendForm>().Single();
+					Ui.Field<TextBox>(form, "sendTextBox").Text = "첫 줄\r\n둘째 줄";
+					Ui.Click(form, "sendMenu");
+
+					string memo = jiyoung.Main.Expect("CTOC");
+					Assert.StartsWith("CTOC 11 " + Minsu + " N ", memo);
+					Assert.Contains("\nIMSG\r\n", memo);
+					Assert.Contains("from:" + Minsu + "\r\n", memo);
+					Assert.EndsWith("\r\n\r\n첫 줄\n둘째 줄 ", memo);
+				}
+			});
+		}
+
+		[Fact]
+		public void InvitationOpensAChatWhereMessagesAndLeavingShow()
+		{
+			Ui.Run(() =>
+			{
+				using (RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123"))
+				{
+					Client.Login("minsu", "minsu123");
+					ChatForm form;
+					Wire chat = jiyoung.InviteClient(Minsu, out form);
+					TextBox text = Ui.Field<TextBox>(form, "chatTextBox");
+
+					chat.Send("MESG 2 MSG 잘%20지내요?%0A100%25\r\n");
+					Ui.WaitFor(() => text.Text.Contains("이지영 이지영 : 잘 지내요?\n100%"), "the message");
+
+					chat.Dispose();
+					Ui.WaitFor(() => form.chattingList.Count == 0, "QUIT");
+					Ui.WaitFor(() => text.Text.Contains("님이 나갔습니다."), "the leaving line");
+				}
+			});
+		}
+
+		[Fact]
+		public void ChatSendsEncodedAndInvitesTheFriendBackAfterLeaving()
+		{
+			Ui.Run(() =>
+			{
+				using (RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123"))
+				{
+					Client.Login("minsu", "minsu123");
+					ChatForm form;
+					Wire chat = jiyoung.InviteClient(Minsu, out form);
+					TextBox input = Ui.Field<TextBox>(form, "inputTextBox");
+
+					input.Text = "안녕 하세요";
+					Assert.EndsWith(" " + Minsu + " TYPING 1", chat.Expect("MESG"));
+					Ui.Click(form, "sendMenu");
+					Assert.EndsWith(" " + Minsu + " MSG 안녕%20하세요", chat.Expect("MESG"));
+					Assert.EndsWith(" TYPING 0", chat.Expect("MESG"));
+					Assert.Equal("", input.Text);
+					Assert.Contains("민수 입니다 : 안녕 하세요", Ui.Field<TextBox>(form, "chatTextBox").Text);
+
+					chat.Dispose();
+					Ui.WaitFor(() => form.chattingList.Count == 0, "QUIT");
+					input.Text = "돌아와";
+					Ui.Click(form, "sendMenu");
+					string[] invite = jiyoung.Main.Expect("CTOC").Split('\n')[1].Split(' ');
+					Assert.Equal("INVT", invite[0]);
+					using (Wire again = new Wire(int.Parse(invite[3])))
+					{
+						again.Send("ENTR 1 " + Jiyoung + " raw raw " + invite[4] + " UTF8 P\r\n");
+						string resent;
+						while (!(resent = again.Expect("MESG")).Contains(" MSG "))
+						{
+						}
+						Assert.EndsWith(" " + Minsu + " MSG 돌아와", resent);
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void SecondLoginOfTheSameIdSendsTheFirstBackToTheLoginView()
+		{
+			Ui.Run(() =>
+			{
+				MainForm main = Client.Login("minsu", "minsu123");
+				Assert.NotNull(User.LoginUser);
+				using (new RawUser(Minsu, "minsu123"))
+				{
+					Ui.WaitFor(() => main.Controls.Contains(main.loginPanel), "the login view");
+					Assert.Null(User.LoginUser);
+					Ui.WaitFor(() => Ui.Messages.Any(m => m.Contains("다른 곳에서 로그인 하셨습니다.")), "the message");
 				}
 			});
 		}
