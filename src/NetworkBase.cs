@@ -223,7 +223,9 @@ namespace ZaldeNex{
 	 				}
 				}
 			}catch(Exception){
-				listener.NetworkEvent(ERROR, ERROR_NETWORK, true);
+				if(listener != null){
+					listener.NetworkEvent(ERROR, ERROR_NETWORK, true);
+				}
 			}
 		}
 

@@ -182,7 +182,7 @@ namespace ZaldeNex.Tests
 		{
 			if (MainForm.main != null)
 				MainForm.main.Logout();
-			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+			foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != MainForm.main).ToList())
 				f.Close();
 			if (MainForm.main != null)
 				MainForm.main.Dispose();
