@@ -699,6 +699,9 @@ namespace ZaldeNex
 
         private void Exit()
         {
+            // Set first, as Logout does, so that the network error raised while the network is
+            // disposed does not log out and show a message instead of exiting.
+            bKill = true;
             network.Dispose();
             this.Dispose();
             this.Close();

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using ZaldeNex.Entity;
@@ -171,6 +172,31 @@ namespace ZaldeNex.Tests
 					}
 				}
 			});
+		}
+
+		[Fact]
+		public void ExitWithAChatOpenEndsTheMessageLoop()
+		{
+			bool returned = false;
+			Thread thread = new Thread(() =>
+			{
+				using (RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123"))
+				{
+					MainForm main = Client.Login("minsu", "minsu123");
+					ChatForm form;
+					jiyoung.InviteClient(Minsu, out form);
+					System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 300 };
+					timer.Tick += (s, e) => { timer.Stop(); Ui.Click(main, "exitMenu"); };
+					timer.Start();
+					Application.Run(main);
+					returned = true;
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.IsBackground = true;
+			thread.Start();
+			thread.Join(20000);
+			Assert.True(returned);
 		}
 
 		[Fact]
