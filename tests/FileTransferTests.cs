@@ -109,7 +109,7 @@ namespace ZaldeNex.Tests
 		}
 
 		[Fact]
-		public void RefusalEndsTheSenderInFriendReject()
+		public void RefusalThroughTheChatAndCancelThroughTheServerEndTheSender()
 		{
 			Ui.Run(() =>
 			{
@@ -127,6 +127,13 @@ namespace ZaldeNex.Tests
 					chat.Send("WHSP 0 " + Minsu + " FILE NACK%091%09refused.bin|100|" + request.Split('|')[2] + "\r\n");
 					Ui.WaitFor(() => sent.GetStatus() == FileStatus.SEND_FRIEND_REJECT, "SEND_FRIEND_REJECT");
 					Ui.WaitFor(() => Ui.Field<TextBox>(form, "chatTextBox").Text.Contains("받기를 거절"), "the refusal line");
+
+					form.network.SendFILE(path);
+					SendFile cancelled = SendFile.CURRENT_FILE;
+					string cookie = chat.Expect("WHSP").Split('|')[2];
+					jiyoung.Send("WHSP 0 " + Minsu + " FILE CANCEL%091%09" + cookie);
+					Ui.WaitFor(() => cancelled.GetStatus() == FileStatus.SEND_FRIEND_CANCEL, "SEND_FRIEND_CANCEL");
+					Assert.Equal(FileStatus.SEND_FRIEND_REJECT, sent.GetStatus());
 				}
 			});
 		}
