@@ -689,7 +689,7 @@ namespace ZaldeNex
         }
         public void NetworkError()
         {
-            // Ignored after Logout or Kill has set bKill; LoginSuccess clears it again.
+            // Ignored after Logout, Kill or Exit has set bKill; LoginSuccess clears it again.
             if (!bKill)
             {
                 Logout();
