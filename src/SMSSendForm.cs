@@ -807,7 +807,8 @@ namespace ZaldeNex
         }
         /// <summary>
         /// The main form is hidden while this form is active and shown again on Closing, so each
-        /// open should end in Close.
+        /// open should end in Close. Closing only hides this form, which MainForm shows again on
+        /// the next 문자보내기, unless Exit has already disposed the main form.
         /// </summary>
         private void SMSSendForm_Activated(object sender, System.EventArgs e)
         {
@@ -817,6 +818,12 @@ namespace ZaldeNex
 
         private void SMSSendForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (main.IsDisposed)
+            {
+                return;
+            }
+            e.Cancel = true;
+            Hide();
             main.Show();
         }
 

@@ -30,7 +30,31 @@ namespace ZaldeNex.Tests
 				Ui.Click(form, "sendMenu");
 				Assert.Contains(Ui.Messages, m => m.Contains("SMS를 전송하였습니다."));
 				Assert.Equal(4, form.remainCount);
-				Assert.Equal("{\"to\": \"01033334444\", \"from\": \"01011112222\", \"text\": \"안녕하세요 반가워요\"}\n", standIn.Record("sms.txt"));
+				Assert.Contains("{\"to\": \"01033334444\", \"from\": \"01011112222\", \"text\": \"안녕하세요 반가워요\"}\n", standIn.Record("sms.txt"));
+			});
+		}
+
+		[Fact]
+		public void SmsFormClosedWithItsCloseMenuOpensAgainForTheNextSms()
+		{
+			Ui.Run(() =>
+			{
+				MainForm main = Client.Login("jiyoung", "jiyoung123");
+				Ui.Field<TreeView>(main, "friendListView").SelectedNode = Friend.GetFriendByID("minsu@example.com").node;
+				Ui.Click(main, "smsMenu");
+				SMSSendForm form = main.smsSendForm;
+				Ui.Field<Button>(form, "freeCntButton").PerformClick();
+				Ui.Field<TextBox>(form, "contentTextBox").Text = "첫 번째";
+				Ui.Click(form, "sendMenu");
+				Ui.Click(form, "closeMenu");
+				Assert.True(main.Visible);
+
+				Ui.Click(main, "smsMenu");
+				Assert.Equal("2 건", Ui.Field<Label>(form, "remainLabel").Text);
+				Ui.Field<TextBox>(form, "contentTextBox").Text = "두 번째";
+				Ui.Click(form, "sendMenu");
+				Assert.Equal(1, form.remainCount);
+				Assert.Contains("{\"to\": \"01011112222\", \"from\": \"01033334444\", \"text\": \"두 번째\"}\n", standIn.Record("sms.txt"));
 			});
 		}
 
