@@ -181,6 +181,10 @@ namespace ZaldeNex{
 				while(true) {
 			
 					int nRet = socket.Receive(buffer);
+					// 0 bytes means the other side has closed the connection, reported as any error.
+					if(nRet == 0) {
+						throw new SocketException((int)SocketError.ConnectionReset);
+					}
 						
 					if(nRet != 0) {
 						receivedData = buffer;

@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -197,6 +200,81 @@ namespace ZaldeNex.Tests
 			thread.Start();
 			thread.Join(20000);
 			Assert.True(returned);
+		}
+
+		[Fact]
+		public void ServerClosingTheMainConnectionSendsTheClientBackToTheLoginView()
+		{
+			Ui.Run(() =>
+			{
+				// A login server of the test's own on 127.0.0.2 sends the client to a relay that
+				// passes its main connection on to the stand-in, so the test can close that side.
+				TcpListener login = new TcpListener(IPAddress.Parse("127.0.0.2"), 5004), relay = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
+				login.Start();
+				relay.Start();
+				Socket front = null;
+				Thread server = new Thread(() =>
+				{
+					using (Socket client = login.AcceptSocket())
+						foreach (string answer in new[] { "PVER 1", "AUTH 2", "REQS 3 DES 127.0.0.2 " + ((IPEndPoint)relay.LocalEndpoint).Port })
+						{
+							client.Receive(new byte[256]);
+							client.Send(Encoding.ASCII.GetBytes(answer + "\r\n"));
+						}
+					front = relay.AcceptSocket();
+					Socket back = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+					back.Connect("127.0.0.1", 5005);
+					Pipe(front, back);
+					Pipe(back, front);
+				});
+				server.Start();
+				try
+				{
+					MainForm main = Client.Start();
+					main.loginServer = "127.0.0.2";
+					main.loginPanel.id1TextBox.Text = "minsu";
+					Ui.Field<TextBox>(main.loginPanel, "pwTextBox").Text = "minsu123";
+					main.Login();
+					Assert.NotNull(User.LoginUser);
+					Thread receive = Ui.Field<Thread>(main.network, "receiveThread");
+
+					server.Join();
+					front.Shutdown(SocketShutdown.Both);
+					Ui.WaitFor(() => main.Controls.Contains(main.loginPanel) && Ui.Messages.Any(), "the login view and the message");
+					Assert.Null(User.LoginUser);
+					Assert.True(receive.Join(5000));
+					Ui.Pump(300);
+					Assert.Contains("네트워크 연결이 해제되었거나 에러가 발생하였습니다.", Assert.Single(Ui.Messages));
+				}
+				finally
+				{
+					login.Stop();
+					relay.Stop();
+				}
+			});
+		}
+
+		/// <summary>Passes bytes from one socket to the other until either ends, then closes both.</summary>
+		private static void Pipe(Socket from, Socket to)
+		{
+			new Thread(() =>
+			{
+				try
+				{
+					byte[] buffer = new byte[4096];
+					int count;
+					while ((count = from.Receive(buffer)) > 0)
+						to.Send(buffer, count, SocketFlags.None);
+				}
+				catch (System.Exception)
+				{
+				}
+				finally
+				{
+					from.Close();
+					to.Close();
+				}
+			}) { IsBackground = true }.Start();
 		}
 
 		[Fact]
