@@ -181,10 +181,6 @@ namespace ZaldeNex{
 				while(true) {
 			
 					int nRet = socket.Receive(buffer);
-					// 0 bytes means the other side has closed the connection, reported as any error.
-					if(nRet == 0) {
-						throw new SocketException((int)SocketError.ConnectionReset);
-					}
 						
 					if(nRet != 0) {
 						receivedData = buffer;
@@ -224,7 +220,10 @@ namespace ZaldeNex{
 								break;
 							}
 						}
-	 				}
+	 				} else {
+						// 0 bytes means the other side has closed the connection, reported as any error.
+						throw new SocketException((int)SocketError.ConnectionReset);
+					}
 				}
 			}catch(Exception){
 				if(listener != null){
