@@ -222,8 +222,7 @@ namespace ZaldeNex.Tests
 							client.Send(Encoding.ASCII.GetBytes(answer + "\r\n"));
 						}
 					front = relay.AcceptSocket();
-					Socket back = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-					back.Connect("127.0.0.1", 5005);
+					Socket back = new Wire(5005).Socket;
 					Pipe(front, back);
 					Pipe(back, front);
 				});
