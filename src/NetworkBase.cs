@@ -115,6 +115,9 @@ namespace ZaldeNex{
 									break;
 								}
 							}
+						}else if(socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0){
+							// Readable with nothing to read: the other side has closed the connection.
+							throw new SocketException((int)SocketError.ConnectionReset);
 						}
 					}
 					return readData;
@@ -136,7 +139,9 @@ namespace ZaldeNex{
 				byte[] buffer = new byte[1];
 			
 				do{
-					socket.Receive(buffer);
+					if(socket.Receive(buffer) == 0){
+						throw new SocketException((int)SocketError.ConnectionReset);
+					}
 					recData.Add(buffer[0]);
 				}while(buffer[0] != 0x0a);
 
@@ -160,7 +165,11 @@ namespace ZaldeNex{
 				int readCount = 0;
 			
 				while(readCount < count){
-					readCount += socket.Receive(memosData, readCount, count-readCount, SocketFlags.None);
+					int read = socket.Receive(memosData, readCount, count-readCount, SocketFlags.None);
+					if(read == 0){
+						throw new SocketException((int)SocketError.ConnectionReset);
+					}
+					readCount += read;
 				}		
 
 				string memoString = Encoding.UTF8.GetString(memosData,0, memosData.Length);
@@ -184,7 +193,8 @@ namespace ZaldeNex{
 						
 					if(nRet != 0) {
 						receivedData = buffer;
-						str = Encoding.UTF8.GetString(buffer, 0, nRet);
+						// A line cut off by the end of the last read is completed by this one.
+						str = remainData + Encoding.UTF8.GetString(buffer, 0, nRet);
 						receivedString = str;
 						
 						if(str != "") {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -170,7 +171,11 @@ namespace ZaldeNex.Tests
 
 		public static MainForm Login(string id, string pw)
 		{
-			MainForm main = Start();
+			return Login(Start(), id, pw);
+		}
+
+		public static MainForm Login(MainForm main, string id, string pw)
+		{
 			main.loginPanel.id1TextBox.Text = id;
 			Ui.Field<TextBox>(main.loginPanel, "pwTextBox").Text = pw;
 			main.Login();
@@ -204,6 +209,11 @@ namespace ZaldeNex.Tests
 		{
 			Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			Socket.Connect("127.0.0.1", port);
+		}
+
+		public Wire(Socket socket)
+		{
+			Socket = socket;
 		}
 
 		public void Send(string text)
@@ -259,6 +269,79 @@ namespace ZaldeNex.Tests
 		public void Dispose()
 		{
 			Socket.Close();
+		}
+	}
+
+	/// <summary>
+	/// A login server of the tests' own on 127.0.0.2, which sends the client on to a main server
+	/// of the test: serve gets each main connection there, and Main is the last one.
+	/// </summary>
+	public class OwnServer : IDisposable
+	{
+		private readonly TcpListener login = new TcpListener(IPAddress.Parse("127.0.0.2"), 5004), main = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
+		public Socket Main;
+
+		public OwnServer(Action<Socket> serve)
+		{
+			login.Start();
+			main.Start();
+			new Thread(() =>
+			{
+				try
+				{
+					while (true)
+					{
+						using (Socket client = login.AcceptSocket())
+							foreach (string answer in new[] { "PVER 1", "AUTH 2", "REQS 3 DES 127.0.0.2 " + ((IPEndPoint)main.LocalEndpoint).Port })
+							{
+								client.Receive(new byte[256]);
+								client.Send(Encoding.ASCII.GetBytes(answer + "\r\n"));
+							}
+						Main = main.AcceptSocket();
+						serve(Main);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}) { IsBackground = true }.Start();
+		}
+
+		/// <summary>Passes the main connection on to the stand-in.</summary>
+		public static void Relay(Socket front)
+		{
+			Socket back = new Wire(5005).Socket;
+			Pipe(front, back);
+			Pipe(back, front);
+		}
+
+		/// <summary>Passes bytes from one socket to the other until either ends, then closes both.</summary>
+		private static void Pipe(Socket from, Socket to)
+		{
+			new Thread(() =>
+			{
+				try
+				{
+					byte[] buffer = new byte[4096];
+					int count;
+					while ((count = from.Receive(buffer)) > 0)
+						to.Send(buffer, count, SocketFlags.None);
+				}
+				catch (Exception)
+				{
+				}
+				finally
+				{
+					from.Close();
+					to.Close();
+				}
+			}) { IsBackground = true }.Start();
+		}
+
+		public void Dispose()
+		{
+			login.Stop();
+			main.Stop();
 		}
 	}
 

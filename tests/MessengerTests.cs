@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -203,77 +205,68 @@ namespace ZaldeNex.Tests
 		}
 
 		[Fact]
-		public void ServerClosingTheMainConnectionSendsTheClientBackToTheLoginView()
+		public void MainConnectionJoinsALineSplitAcrossReadsAndSendsTheClientBackToTheLoginViewWhenClosed()
 		{
 			Ui.Run(() =>
 			{
-				// A login server of the test's own on 127.0.0.2 sends the client to a relay that
-				// passes its main connection on to the stand-in, so the test can close that side.
-				TcpListener login = new TcpListener(IPAddress.Parse("127.0.0.2"), 5004), relay = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
-				login.Start();
-				relay.Start();
-				Socket front = null;
-				Thread server = new Thread(() =>
-				{
-					using (Socket client = login.AcceptSocket())
-						foreach (string answer in new[] { "PVER 1", "AUTH 2", "REQS 3 DES 127.0.0.2 " + ((IPEndPoint)relay.LocalEndpoint).Port })
-						{
-							client.Receive(new byte[256]);
-							client.Send(Encoding.ASCII.GetBytes(answer + "\r\n"));
-						}
-					front = relay.AcceptSocket();
-					Socket back = new Wire(5005).Socket;
-					Pipe(front, back);
-					Pipe(back, front);
-				});
-				server.Start();
-				try
+				// The test's own servers pass the client's main connection on to the stand-in, so the
+				// test can write to that connection and close it.
+				using (OwnServer server = new OwnServer(OwnServer.Relay))
 				{
 					MainForm main = Client.Start();
 					main.loginServer = "127.0.0.2";
-					main.loginPanel.id1TextBox.Text = "minsu";
-					Ui.Field<TextBox>(main.loginPanel, "pwTextBox").Text = "minsu123";
-					main.Login();
+					Client.Login(main, "minsu", "minsu123");
 					Assert.NotNull(User.LoginUser);
 					Thread receive = Ui.Field<Thread>(main.network, "receiveThread");
 
-					server.Join();
-					front.Shutdown(SocketShutdown.Both);
+					server.Main.Send(Encoding.ASCII.GetBytes("NTFY 0 " + Jiyoung + " "));
+					Ui.Pump(300);
+					server.Main.Send(Encoding.ASCII.GetBytes("A\r\n"));
+					Ui.WaitFor(() => Friend.GetFriendByID(Jiyoung).status == 'A', "the NTFY sent in two pieces");
+
+					server.Main.Shutdown(SocketShutdown.Both);
 					Ui.WaitFor(() => main.Controls.Contains(main.loginPanel) && Ui.Messages.Any(), "the login view and the message");
 					Assert.Null(User.LoginUser);
 					Assert.True(receive.Join(5000));
 					Ui.Pump(300);
 					Assert.Contains("네트워크 연결이 해제되었거나 에러가 발생하였습니다.", Assert.Single(Ui.Messages));
 				}
-				finally
-				{
-					login.Stop();
-					relay.Stop();
-				}
 			});
 		}
 
-		/// <summary>Passes bytes from one socket to the other until either ends, then closes both.</summary>
-		private static void Pipe(Socket from, Socket to)
+		[Fact]
+		public void LoginCutShortByTheServerEndsWithAMessage()
 		{
-			new Thread(() =>
+			Ui.Run(() =>
 			{
-				try
+				// The test's main server closes the connection before the LSIN answer, inside the CONF
+				// line, and inside the CONF body, which the client only finds out at LIST.
+				string lsin = "LSIN 4 1001 김민수 %00 %00 " + Minsu + " ticket %00 0 0 0 N 0 " + Minsu + " 0\r\n";
+				Queue<string> cuts = new Queue<string>(new[] { null, "CONF 5 0", "CONF 5 0 20\r\nmobile=1" });
+				using (new OwnServer(connection =>
 				{
-					byte[] buffer = new byte[4096];
-					int count;
-					while ((count = from.Receive(buffer)) > 0)
-						to.Send(buffer, count, SocketFlags.None);
-				}
-				catch (System.Exception)
+					string cut = cuts.Dequeue();
+					connection.Receive(new byte[256]);
+					if (cut != null)
+					{
+						connection.Send(Encoding.UTF8.GetBytes(lsin));
+						connection.Receive(new byte[256]);
+						connection.Send(Encoding.ASCII.GetBytes(cut));
+					}
+					connection.Shutdown(SocketShutdown.Both);
+				}))
 				{
+					MainForm main = Client.Start();
+					main.loginServer = "127.0.0.2";
+					foreach (string message in new[] { "LOGIN\n로그인 실패", "LOGIN\nCONF", "LOGIN\nLIST" })
+					{
+						Ui.Messages.Clear();
+						Client.Login(main, "minsu", "minsu123");
+						Assert.Contains(main.loginPanel, main.Controls.Cast<Control>());
+						Assert.Contains(Ui.Messages, m => m.Contains(message));
+					}
 				}
-				finally
-				{
-					from.Close();
-					to.Close();
-				}
-			}) { IsBackground = true }.Start();
+			});
 		}
 
 		[Fact]
