@@ -131,6 +131,10 @@ public void SendChat(string str)
 			}
 			catch(Exception e)
 			{
+				if (!this.bDisposing)
+				{
+					listener.NetworkEvent ("ERROR", "CHAT\r\n" + e.Message, null);
+				}
 			}
 		}
 
@@ -146,15 +150,18 @@ public void SendChat(string str)
 		{
 			byte[] data = new byte[4096];
 			Queue queue = new Queue ();
+			// Text after the last '\n' of a read is kept for the next one.
+			String tmpStr = "";
 
 			try {
 				while(true)
 				{
 					int recv = socket.Receive(data);
+					// 0 bytes: the chat server has closed the connection.
 					if(recv == 0)
-						continue;
+						throw new SocketException((int)SocketError.ConnectionReset);
 
-					String tmpStr = Encoding.UTF8.GetString(data, 0, recv);
+					tmpStr += Encoding.UTF8.GetString(data, 0, recv);
 
 					int idx = 0;
 					while(true)

@@ -180,6 +180,37 @@ namespace ZaldeNex.Tests
 		}
 
 		[Fact]
+		public void ChatJoinsALineSplitAcrossReadsAndReportsAClosedConnection()
+		{
+			Ui.Run(() =>
+			{
+				using (RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123"))
+				{
+					Client.Login("minsu", "minsu123");
+					// A chat server of the test's own, which splits a line and closes the connection.
+					TcpListener room = new TcpListener(IPAddress.Loopback, 0);
+					room.Start();
+					jiyoung.SendCtoc(Minsu, "INVT " + Jiyoung + " 127.0.0.1 " + ((IPEndPoint)room.LocalEndpoint).Port + " room");
+					Ui.WaitFor(() => room.Pending(), "the chat connection");
+					Wire chat = new Wire(room.AcceptSocket());
+					room.Stop();
+					chat.Expect("ENTR");
+					ChatForm form = RawUser.Friend(Jiyoung).chatForm;
+					TextBox text = Ui.Field<TextBox>(form, "chatTextBox");
+
+					chat.Send("MESG 2 " + Jiyoung + " MSG 반");
+					Ui.Pump(300);
+					chat.Send("가워요\r\n");
+					Ui.WaitFor(() => text.Text.Contains("이지영 이지영 : 반가워요"), "the message sent in two pieces");
+
+					chat.Socket.Shutdown(SocketShutdown.Both);
+					Assert.True(Ui.Field<Thread>(form.network, "receiveThread").Join(5000));
+					Ui.WaitFor(() => text.Text.Contains("CHAT"), "the line on the closed connection");
+				}
+			});
+		}
+
+		[Fact]
 		public void ExitWithAChatOpenEndsTheMessageLoop()
 		{
 			bool returned = false;
