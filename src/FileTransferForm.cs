@@ -209,8 +209,8 @@ namespace ZaldeNex
 			{
 				progressLabel.Text = file.network.progressSize + " / " + file.GetFileSize();
 				// Percent is computed before the int cast, e.g. 512 of 2048 bytes gives 25; a file
-				// size of zero would divide by zero.
-				progressBar.Value = (int)(file.network.progressSize * 100 / file.GetFileSize());
+				// of zero bytes has nothing to wait for and shows 100.
+				progressBar.Value = file.GetFileSize() == 0 ? 100 : (int)(file.network.progressSize * 100 / file.GetFileSize());
 			}
 		}
 		/// <summary>

@@ -109,11 +109,12 @@ namespace ZaldeNex
         /// </summary>
         private void SendFile()
         {
+            FileStream fs = null;
             try
             {
                 byte[] data = new byte[4096];
 
-                FileStream fs = new FileStream(sendFile.GetFilename(), FileMode.Open);
+                fs = new FileStream(sendFile.GetFilename(), FileMode.Open, FileAccess.Read);
                 int count = 0;
                 int nRead = 0;
                 while ((nRead = fs.Read(data, 0, data.Length)) != 0)
@@ -142,10 +143,19 @@ namespace ZaldeNex
             }
             catch(Exception e)
             {
-                // Only socket errors mark the transfer as failed; other exceptions, such as a
-                // missing file, end the thread silently.
+                // Socket errors mark the transfer as failed; a file that can't be opened or read
+                // fails it through FAIL, which also tells the peer and the chat window.
                 if (e is SocketException) {
                     sendFile.SetStatus(FileStatus.SEND_FAIL);
+                } else if (e is IOException || e is UnauthorizedAccessException) {
+                    sendFile.NetworkEvent("FAIL", null, null);
+                }
+            }
+            finally
+            {
+                if (fs != null)
+                {
+                    fs.Close();
                 }
             }
         }
@@ -160,6 +170,7 @@ namespace ZaldeNex
             byte[] readBuffer = new byte[4096];
 
             Queue<string> messageQueue = new Queue<string>();
+            string msg = "";
 
             try
             {
@@ -169,10 +180,11 @@ namespace ZaldeNex
                     int nRead = this.socket.Receive(readBuffer);
                     if (nRead == 0)
                     {
-                        continue;
+                        // The peer has closed the connection; the thread ends and closes its side.
+                        break;
                     }
 
-                    string msg = Encoding.UTF8.GetString(readBuffer, 0, nRead);
+                    msg += Encoding.UTF8.GetString(readBuffer, 0, nRead);
 
                     while (true)
                     {
@@ -182,14 +194,17 @@ namespace ZaldeNex
                             break;
                         }
                         // offset-1 drops the '\r' of a "\r\n" ending; text after the last '\n' in
-                        // a receive is dropped, not carried to the next one.
+                        // a receive is kept in msg for the next one.
                         string word = msg.Substring(0, offset-1);
                         msg = msg.Substring(offset + 1);
                         messageQueue.Enqueue(word);
                     }
 
-                    // The do-while dequeues at least once; a receive without any '\n' leaves the
-                    // queue empty and Dequeue throws, which ends the thread through the catch.
+                    // A receive without any '\n' leaves the queue empty and waits for the rest.
+                    if (messageQueue.Count == 0)
+                    {
+                        continue;
+                    }
                     do
                     {
                         string str = messageQueue.Dequeue();
@@ -204,7 +219,7 @@ namespace ZaldeNex
                             if (strParams[2] == "ACCEPT")
                             {
                                 StringBuilder sb = new StringBuilder();
-                                sb.Append("FILE 0 INFO FILENAME ");
+                                sb.Append("FILE 0 INFO " + sendFile.GetOnlyFilename().Replace(" ", "%20") + " ");
                                 sb.Append(sendFile.GetFileSize() + " ");
                                 sb.Append("CHAT 0");
                                 sb.Append("\r\n");

@@ -42,17 +42,17 @@ namespace ZaldeNex {
 
 			try {
 				fs = new FileStream(file, FileMode.Create);
-				while(true) {
+				while(current < fileSize) {
 					headerIndex = 0;
 					do {
-						socket.Receive(one);
+						if(socket.Receive(one) == 0) throw new SocketException((int)SocketError.ConnectionReset);
 						header[headerIndex++] = one[0];
 					} while(one[0] != '\n');
 					info = Encoding.UTF8.GetString(header, 0, headerIndex).Trim();
 					size = int.Parse(info.Split(' ')[3]);
 					bufferData = new byte[size];
 					for(int i = 0; i < size; i++) {
-						socket.Receive(one);
+						if(socket.Receive(one) == 0) throw new SocketException((int)SocketError.ConnectionReset);
 						bufferData[i] = one[0];
 					}
 					fs.Write(bufferData, 0, size);
@@ -78,11 +78,12 @@ namespace ZaldeNex {
 		protected override void ReceiveThread() {
 			byte[] data = new byte[4096];
 			Queue<string> readQueue = new Queue<string>();
+			string read = "";
 			try {
 				while(true) {
 					int size = socket.Receive(data);
-					if(size == 0) continue;
-					string read = Encoding.UTF8.GetString(data, 0, size);
+					if(size == 0) throw new SocketException((int)SocketError.ConnectionReset);
+					read += Encoding.UTF8.GetString(data, 0, size);
 
 					int index;
 					while(true) {
@@ -92,6 +93,7 @@ namespace ZaldeNex {
 						read = read.Substring(index + 1);
 						readQueue.Enqueue(readCommand);
 					}
+					if(readQueue.Count == 0) continue;
 
 					do {
 						string readCommand = readQueue.Dequeue();
@@ -121,6 +123,7 @@ namespace ZaldeNex {
 				}
 			} catch(Exception) {
 				if(bDisposing) return;
+				receiveFile.NetworkEvent("FAIL", null, null);
 			} finally {
 				if(receiveThread != null && socket != null) socket.Close();
 			}
