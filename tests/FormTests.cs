@@ -35,6 +35,27 @@ namespace ZaldeNex.Tests
 		}
 
 		[Fact]
+		public void SettingsKeepThePasswordEncryptedAndTakeDefaultsForMissingEntries()
+		{
+			Ui.Run(() =>
+			{
+				MainForm main = Client.Login("minsu", "minsu123");
+				string path = Path.Combine(Client.ExeDir, "property.txt");
+				Assert.DoesNotContain("minsu123", File.ReadAllText(path));
+				main.Logout();
+				main.Dispose();
+				main = new MainForm();
+				Assert.Equal("minsu123", Ui.Field<TextBox>(main.loginPanel, "pwTextBox").Text);
+
+				main.Dispose();
+				File.WriteAllLines(path, File.ReadAllLines(path).Where(line => !line.StartsWith("HowTo")));
+				main = new MainForm();
+				Assert.Equal(3, main.howToFriendNameShow);
+				Assert.Equal(1, main.howToGrouping);
+			});
+		}
+
+		[Fact]
 		public void ChangeNickSendsTheNickAndShowsItInTheTitle()
 		{
 			Ui.Run(() =>

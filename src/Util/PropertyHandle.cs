@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace ZaldeNex.Util
 {
@@ -65,9 +67,10 @@ namespace ZaldeNex.Util
 			main.useDefaultConnect = propertyList[1,2].ToLower() == "true" ? true : false;
 			main.id1 = propertyList[2,2];
 			main.id2 = propertyList[3,2];
-			main.pw = propertyList[4,2];
-			main.howToFriendNameShow = int.Parse(propertyList[5,2]);
-			main.howToGrouping = int.Parse(propertyList[6,2]);
+			main.pw = Unprotect(propertyList[4,2]);
+			// An entry the file lacks is empty and takes its default.
+			main.howToFriendNameShow = int.Parse(propertyList[5,2] == "" ? propertyList[5,1] : propertyList[5,2]);
+			main.howToGrouping = int.Parse(propertyList[6,2] == "" ? propertyList[6,1] : propertyList[6,2]);
 			main.soundPlay = propertyList[7,2].ToLower() == "on" ? true : false;
 			main.loginServer = propertyList[9,2];
 
@@ -87,7 +90,7 @@ namespace ZaldeNex.Util
 			propertyList[1,2] = (main.useDefaultConnect ? "true" : "false");
 			propertyList[2,2] = main.id1;
 			propertyList[3,2] = main.id2;
-			propertyList[4,2] = main.pw;
+			propertyList[4,2] = Protect(main.pw);
 			propertyList[5,2] = main.howToFriendNameShow + "";
 			propertyList[6,2] = main.howToGrouping + "";
 			propertyList[7,2] = (main.soundPlay ? "On" : "Off");
@@ -111,7 +114,7 @@ namespace ZaldeNex.Util
 				String curr;
 				while((curr=r.ReadLine())!=null)
 				{
-					if(curr.Trim().Length == 0 || curr.StartsWith("#"))
+					if(curr.Trim().Length == 0 || curr.StartsWith("#") || curr.IndexOf(":") == -1)
 						continue;
 
 					String [] temp = new String[2];
@@ -141,6 +144,29 @@ namespace ZaldeNex.Util
 			}
 
 			AssignVariable();
+		}
+
+		/// <summary>
+		/// The password is kept in the file encrypted for the current user, never as plain text.
+		/// </summary>
+		private string Protect(string pw)
+		{
+			if(pw == "")
+				return "";
+			return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(pw), null, DataProtectionScope.CurrentUser));
+		}
+
+		private string Unprotect(string value)
+		{
+			try
+			{
+				return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+			}
+			catch
+			{
+				// Empty, or written before the password was encrypted.
+				return value;
+			}
 		}
 
 		private void loadDefaultProperty()
@@ -179,7 +205,7 @@ namespace ZaldeNex.Util
 							continue;
 						}
 
-						String [] temp = curr.Split(':');
+						String [] temp = curr.Split(new char[] {':'}, 2);
 						if(temp.Length != 2)
 						{
 							w.Write(curr);
@@ -203,7 +229,7 @@ namespace ZaldeNex.Util
 				else
 				{
 					memStream = new MemoryStream();
-					w = new StreamWriter(memStream);
+					w = new StreamWriter(memStream, System.Text.Encoding.GetEncoding(949));
 
 					for(int i=0; i<PROPERTY_COUNT; i++)
 					{
