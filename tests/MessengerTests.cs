@@ -20,7 +20,11 @@ namespace ZaldeNex.Tests
 		{
 			Ui.Run(() =>
 			{
-				MainForm main = Client.Start();
+				// An image that may only be read, here held open for reading alone, still loads.
+				MainForm main;
+				using (new FileStream(Path.Combine(Client.ExeDir, "image", "bi.png"), FileMode.Open, FileAccess.Read, FileShare.Read))
+					main = Client.Start();
+				Assert.NotNull(main.imageUtil.StatusImage[0]);
 				Assert.Contains(main.loginPanel, main.Controls.Cast<Control>());
 				Assert.Equal(new[] { "로그인", "종료" }, main.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
 			});

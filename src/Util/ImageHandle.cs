@@ -63,7 +63,7 @@ namespace ZaldeNex.Util
 			if(!File.Exists(path))
 				return null;
 
-			FileStream fs = new FileStream(path, FileMode.Open);
+			FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
 
 			byte [] temp = new byte[fs.Length];
 
