@@ -783,12 +783,16 @@ namespace ZaldeNex
                         // previous status root is not tracked.
                         foreach (TreeNode node in this.friendListView.Nodes)
                             node.Nodes.Remove(fr.node);
-                        if (fr.status == 'O')
+                        // As in MakeFriendTree, every status but 'X' counts as online.
+                        if (fr.status != 'X')
                             this.friendListView.Nodes[0].Nodes.Add(fr.node);
                         else if (fr.status == 'X' && fr.phone != "")
                             this.friendListView.Nodes[1].Nodes.Add(fr.node);
                         else
                             this.friendListView.Nodes[2].Nodes.Add(fr.node);
+                        this.friendListView.Nodes[0].Text = "온라인 (" + this.friendListView.Nodes[0].Nodes.Count + ")";
+                        this.friendListView.Nodes[1].Text = "휴대폰 (" + this.friendListView.Nodes[1].Nodes.Count + ")";
+                        this.friendListView.Nodes[2].Text = "오프라인 (" + this.friendListView.Nodes[2].Nodes.Count + ")";
                     }
                     else
                     {

@@ -100,6 +100,30 @@ namespace ZaldeNex.Tests
 		}
 
 		[Fact]
+		public void StatusGroupingKeepsABusyFriendOnlineAndCountsTheRoots()
+		{
+			Ui.Run(() =>
+			{
+				RawUser jiyoung = new RawUser(Jiyoung, "jiyoung123");
+				MainForm main = Client.Login("minsu", "minsu123");
+				main.optionForm.Show();
+				Ui.Field<ComboBox>(main.optionForm, "groupingComboBox").SelectedIndex = 2;
+				Ui.Click(main.optionForm, "saveMenu");
+				TreeView tree = Ui.Field<TreeView>(main, "friendListView");
+				Friend friend = Friend.GetFriendByID(Jiyoung);
+
+				jiyoung.Send("ONST # B 0");
+				Ui.WaitFor(() => friend.status == 'B' && friend.node.ImageIndex == 1, "NTFY");
+				Assert.Same(tree.Nodes[0], friend.node.Parent);
+				Assert.Equal("온라인 (1)", tree.Nodes[0].Text);
+
+				jiyoung.Dispose();
+				Ui.WaitFor(() => friend.node.Parent == tree.Nodes[1], "the friend going offline");
+				Assert.Equal(new[] { "온라인 (0)", "휴대폰 (1)", "오프라인 (1)" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+			});
+		}
+
+		[Fact]
 		public void MemoSentReachesTheOtherUserWhole()
 		{
 			Ui.Run(() =>
