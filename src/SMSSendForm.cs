@@ -573,7 +573,7 @@ namespace ZaldeNex
                 url = "http://sms.nate.com/nateon2007/sms.jsp";
                 sb = new System.Text.StringBuilder();
                 sb.Append("mobile=");
-                sb.Append("ticket=" + ZaldeNex.Entity.User.LoginUser.ticket);
+                sb.Append("&ticket=" + ZaldeNex.Entity.User.LoginUser.ticket);
                 byte[] data = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
 
                 req = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(url);

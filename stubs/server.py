@@ -396,7 +396,7 @@ class WebHandler(http.server.BaseHTTPRequestHandler):
         self.reply("")
 
     def do_POST(self):
-        self.rfile.read(int(self.headers.get("Content-Length", 0)))
+        body = urllib.parse.parse_qs(self.rfile.read(int(self.headers.get("Content-Length", 0))).decode("utf-8", "replace"))
         url = urllib.parse.urlsplit(self.path)
         user = self.sms_user()
         if user is None:
@@ -406,6 +406,9 @@ class WebHandler(http.server.BaseHTTPRequestHandler):
             name, _, value = part.partition("=")
             q[name] = value
         if "receivenum" not in q:
+            # The free count page takes the login ticket as a field of the form body.
+            if tickets.get(body.get("ticket", [""])[0]) != user:
+                return self.reply("login required")
             return self.reply('<script>var freeAmount = "%d";</script>' % accounts[user]["sms"])
         with lock:
             if accounts[user]["sms"] <= 0:
