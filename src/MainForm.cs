@@ -592,8 +592,9 @@ namespace ZaldeNex
 
             if (idx==0)
             {
-                // A new LoginPanel on every switch empties the login fields. Login reads from
-                // whichever panel is current.
+                // A new LoginPanel on every switch empties the login fields, and the old one is
+                // disposed. Login reads from whichever panel is current.
+                loginPanel.Dispose();
                 loginPanel = new LoginPanel(this);
                 this.Controls.Add(loginPanel);
                 this.mainMenu1.MenuItems.Add(loginMenuItem);

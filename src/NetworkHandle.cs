@@ -443,6 +443,9 @@ namespace ZaldeNex
 			return builder.ToString();
 		}
 
+		// One generator for every segment: new ones made in quick succession share a seed.
+		private Random random = new Random();
+
 		/// <summary>
 		/// uuid 생성 시 길이에 따른 자리수 결정
 		/// </summary>
@@ -451,7 +454,6 @@ namespace ZaldeNex
 		private string CreateHexString(int length)
 		{
 			StringBuilder builder = new StringBuilder(length);
-			Random random = new Random();
 			for (int i = 0; i < length; i++)
 			{
 				int value = random.Next();
