@@ -45,7 +45,7 @@ namespace ZaldeNex
 
 			// 네트워크 스레드가 BeginInvoke 할 수 있도록 창 핸들을 미리 만든다.
 			CreateHandle();
-			ChageStatus();
+			ChangeStatus();
 		}
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace ZaldeNex
 		/// <summary>
 		/// 창 제목에 친구의 이름과 상태를 보여준다.
 		/// </summary>
-		public void ChageStatus()
+		public void ChangeStatus()
 		{
 			string status = "오프라인";
 			if(friend.status == 'O')

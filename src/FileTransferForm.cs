@@ -260,7 +260,7 @@ this.BeginInvoke( new EventHandler(delegate(object sender, EventArgs ea)
 				// user's choice; in any other state the menu is ignored.
 				if(selectedFile.GetStatus() == FileStatus.RECEIVE_USER_NOT_SELECT)
 				{
-					MainForm.main.network.SendReceiveFIleCommand((ReceiveFile)selectedFile);					
+					MainForm.main.network.SendReceiveFileCommand((ReceiveFile)selectedFile);					
 				}
 			}
 		}

@@ -819,7 +819,7 @@ namespace ZaldeNex
                         }
                     }
                     if (fr.chatForm != null)
-                        fr.chatForm.ChageStatus();
+                        fr.chatForm.ChangeStatus();
                 };
                 this.BeginInvoke(m);
                 
@@ -838,7 +838,7 @@ namespace ZaldeNex
                         fr.nick = GetLocalString((String)obj3);
                         fr.node.Text = fr.GetShowName(this.howToFriendNameShow);
                         if (fr.chatForm != null)
-                            fr.chatForm.ChageStatus();
+                            fr.chatForm.ChangeStatus();
                    }
                 };
                 this.BeginInvoke(n);

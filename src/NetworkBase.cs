@@ -161,20 +161,20 @@ namespace ZaldeNex{
 					return null;
 				}
 				
-				byte[] memosData = new byte[count];
+				byte[] data = new byte[count];
 				int readCount = 0;
 			
 				while(readCount < count){
-					int read = socket.Receive(memosData, readCount, count-readCount, SocketFlags.None);
+					int read = socket.Receive(data, readCount, count-readCount, SocketFlags.None);
 					if(read == 0){
 						throw new SocketException((int)SocketError.ConnectionReset);
 					}
 					readCount += read;
 				}		
 
-				string memoString = Encoding.UTF8.GetString(memosData,0, memosData.Length);
+				string readData = Encoding.UTF8.GetString(data,0, data.Length);
 				
-				return memoString;
+				return readData;
 			}catch{
 				listener.NetworkEvent(ERROR, ERROR_NETWORK, null);
 			}

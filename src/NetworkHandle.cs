@@ -138,9 +138,9 @@ namespace ZaldeNex
 
 			try
 			{
-				IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(((ZaldeNex.MainForm) this.listener).loginServer), LOGIN_PORT);
+				IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(((ZaldeNex.MainForm) this.listener).loginServer), LOGIN_PORT);
 				s = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
-				s.Connect(localEP);
+				s.Connect(remoteEP);
 				this.listener.NetworkEvent(LOGIN_SERVER, null, null);
 				if (!this.ProcessPVER(s))
 				{
@@ -221,7 +221,7 @@ namespace ZaldeNex
 
 			    string[] arr = (string[]) this.chatRequestObject;
 
-				this.ConntectChat(friend, arr[0], arr[1], arr[2], true);
+				this.ConnectChat(friend, arr[0], arr[1], arr[2], true);
 			    this.SendINVT(friend, arr[0], arr[1], arr[2]);
 			    return true;
 			}
@@ -255,7 +255,7 @@ namespace ZaldeNex
 		/// <param name="port"></param>
 		/// <param name="ress"></param>
 		/// <param name="bRequest"></param>
-		private void ConntectChat(ZaldeNex.Entity.Friend friend, string ip, string port, string ress, bool bRequest)
+		private void ConnectChat(ZaldeNex.Entity.Friend friend, string ip, string port, string ress, bool bRequest)
 		{
 			try
 			{
@@ -323,26 +323,26 @@ namespace ZaldeNex
 			else
 				title = memo.content.Substring(0, index);
 
-			string commend = "";
-			commend += "IMSG\r\n";
-			commend += "contenttype:text\r\n";
-			commend = commend + "date:" + date + "\r\n";
-			commend += "font-name:굴림\r\n";
-			commend += "font-style:\r\n";
-			commend += "font-size:9\r\n";
-			commend += "font-color:#050505\r\n";
-			commend = commend + "from:" + ZaldeNex.Entity.User.LoginUser.id + "\r\n";
-			string s = commend;
-			commend = s + "length:" + (bytes.Length + 1) + "\r\n";
-			commend = commend + "ref:" + memo.friend.id + "\r\n";
-			commend += "session_id:658810\r\n";
-			commend = commend + "title:" + title + "\r\n";
-			commend = commend + "uuid:" + this.CreateUuid() + "\r\n";
-			commend += "\r\n";
-			commend = commend + memo.content + " ";
-			string request = "CTOC " + 11 + " " + memo.friend.id + " N " + Encoding.UTF8.GetByteCount(commend) + "\r\n";
+			string command = "";
+			command += "IMSG\r\n";
+			command += "contenttype:text\r\n";
+			command = command + "date:" + date + "\r\n";
+			command += "font-name:굴림\r\n";
+			command += "font-style:\r\n";
+			command += "font-size:9\r\n";
+			command += "font-color:#050505\r\n";
+			command = command + "from:" + ZaldeNex.Entity.User.LoginUser.id + "\r\n";
+			string s = command;
+			command = s + "length:" + (bytes.Length + 1) + "\r\n";
+			command = command + "ref:" + memo.friend.id + "\r\n";
+			command += "session_id:658810\r\n";
+			command = command + "title:" + title + "\r\n";
+			command = command + "uuid:" + this.CreateUuid() + "\r\n";
+			command += "\r\n";
+			command = command + memo.content + " ";
+			string request = "CTOC " + 11 + " " + memo.friend.id + " N " + Encoding.UTF8.GetByteCount(command) + "\r\n";
 			
-			this.SendWithoutLine(this.socket, request + commend);
+			this.SendWithoutLine(this.socket, request + command);
 			return true;
 		}
 
@@ -350,7 +350,7 @@ namespace ZaldeNex
 		/// 수신 파일 전송 명령 전송
 		/// </summary>
 		/// <param name="receiveFile"></param>
-		public void SendReceiveFIleCommand(ReceiveFile receiveFile)
+		public void SendReceiveFileCommand(ReceiveFile receiveFile)
 		{
 			Socket socket = this.socket;
 			ReceiveFile file = receiveFile;
@@ -370,16 +370,16 @@ namespace ZaldeNex
 			str.Append(file.GetDPCookie() + " ");
 			str.Append(file.GetFRCookie() + "\r\n");
 
-			string commend = str.ToString();
+			string command = str.ToString();
 
 			str = new StringBuilder();
 			str.Append("CTOC ");
 			str.Append(this.trid++ + " ");
 			str.Append(file.friend.id + " ");
 			str.Append("N ");
-			str.Append(Encoding.UTF8.GetBytes(commend).Length);
+			str.Append(Encoding.UTF8.GetBytes(command).Length);
 			str.Append("\r\n");
-			str.Append(commend);
+			str.Append(command);
 
 			this.SendWithoutLine(this.socket, str.ToString());
 		}
@@ -397,16 +397,16 @@ namespace ZaldeNex
 			str.Append(addressList[0].ToString() + ":5004 ");
 			str.Append(file.GetDPCookie() + "\r\n");
 
-			string commend = str.ToString();
+			string command = str.ToString();
 
 			str = new StringBuilder();
 			str.Append("CTOC ");
 			str.Append(this.trid++ + " ");
 			str.Append(file.friend.id + " ");
 			str.Append("N ");
-			str.Append(Encoding.UTF8.GetBytes(commend).Length);
+			str.Append(Encoding.UTF8.GetBytes(command).Length);
 			str.Append("\r\n");
-			str.Append(commend);
+			str.Append(command);
 
 			this.SendWithoutLine(this.socket, str.ToString());
 		}
@@ -558,7 +558,7 @@ namespace ZaldeNex
 								if (eventHandler == null)
 								{
 									eventHandler = (sender, e) => {
-										this.ConntectChat(friend, strArray[2], strArray[3], strArray[4], false);
+										this.ConnectChat(friend, strArray[2], strArray[3], strArray[4], false);
 									};
 								}
 								
@@ -597,10 +597,10 @@ namespace ZaldeNex
 										}
 									}
 									string content = sr.ReadToEnd();
-									byte[] byteCotent = Encoding.Default.GetBytes(content);
+									byte[] byteContent = Encoding.Default.GetBytes(content);
 									ZaldeNex.MainForm.main.soundHandle.SoundPlayRecvMemo();
-									int count = Math.Min(Math.Max(memo.length, 0), byteCotent.Length);
-									memo.content = Encoding.Default.GetString(byteCotent, 0, count);
+									int count = Math.Min(Math.Max(memo.length, 0), byteContent.Length);
+									memo.content = Encoding.Default.GetString(byteContent, 0, count);
 									memo.content = memo.content.Replace("\n", "\r\n");
 
 									this.listener.NetworkEvent("IMSG", memo, null);
@@ -782,9 +782,9 @@ namespace ZaldeNex
 				string address = strArray[3];
 				int port = int.Parse(strArray[4]);
 
-				IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(address), port);
+				IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(address), port);
 				Socket reqsTargetIPSocket = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
-				reqsTargetIPSocket.Connect(localEP);
+				reqsTargetIPSocket.Connect(remoteEP);
 
 				if (!reqsTargetIPSocket.Connected)
 				{

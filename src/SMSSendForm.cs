@@ -366,7 +366,7 @@ namespace ZaldeNex
                 hc.Add("Accept-Language: ko,en;q=0.5");
                 hc.Add("Accept-Encoding: gzip, deflate");
                 hc.Add("Cache-Control: no-cache");
-                // cookieString is filled by GetGookie; sending before a quota check would send an
+                // cookieString is filled by GetCookie; sending before a quota check would send an
                 // empty cookie, which sendMenu_Click prevents through the remainCount == -1 check.
                 hc.Add("Cookie: " + cookieString);
 
@@ -505,7 +505,7 @@ namespace ZaldeNex
         /// Opens a portal session from the login ticket, keeps the first two session cookies in
         /// cookieString, then loads the send page to read the free quota into remainCount.
         /// </summary>
-        private bool GetGookie()
+        private bool GetCookie()
         {
             string url = "";
             System.Net.HttpWebRequest req = null;
@@ -833,7 +833,7 @@ namespace ZaldeNex
 
                 UpdateProgress("데이터 전송중", 99);
 
-                if (GetGookie())
+                if (GetCookie())
                 {
                     if (remainCount == 0)
                     {
