@@ -10,14 +10,15 @@ namespace ZaldeNex
     using System.Text;
     using System.Threading;
     using System.Windows.Forms;
+    using ZaldeNex.Entity;
 
-	public class NetworkHandle : ZaldeNex.NetworkBase
+	public class NetworkHandle : NetworkBase
 	{
         private object chatRequestObject;
         private const string VER = "3.871";
         private int trid;
 
-		public NetworkHandle(ZaldeNex.NetworkListener listener)
+		public NetworkHandle(NetworkListener listener)
 		{
 			this.listener = listener;
 			this.initialize();
@@ -38,12 +39,12 @@ namespace ZaldeNex
 			}
 			else
 			{
-				this.queue = new System.Collections.Generic.Queue<string>(100);
+				this.queue = new Queue<string>(100);
 			}
 
 			if (this.syncEvents == null)
 			{
-				this.syncEvents = new ZaldeNex.NetworkSyncEvents();
+				this.syncEvents = new NetworkSyncEvents();
 			}
 			else
 			{
@@ -106,7 +107,7 @@ namespace ZaldeNex
 		{
 			try
 			{
-				WebRequest request = WebRequest.Create(((ZaldeNex.MainForm) this.listener).defaultURL);
+				WebRequest request = WebRequest.Create(((MainForm) this.listener).defaultURL);
 				request.Method = "GET";
 				HttpWebResponse response = (HttpWebResponse) request.GetResponse();
 				response.Close();
@@ -138,8 +139,8 @@ namespace ZaldeNex
 
 			try
 			{
-				IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(((ZaldeNex.MainForm) this.listener).loginServer), LOGIN_PORT);
-				s = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
+				IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(((MainForm) this.listener).loginServer), LOGIN_PORT);
+				s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				s.Connect(remoteEP);
 				this.listener.NetworkEvent(LOGIN_SERVER, null, null);
 				if (!this.ProcessPVER(s))
@@ -196,9 +197,7 @@ namespace ZaldeNex
 		/// <returns></returns>
         public object OfflineResearch()
 		{
-			Socket socket = this.socket;
-			object[] args = { "RESS ", this.trid++ };
-			this.Send(socket, string.Concat(args));
+			this.Send(this.socket, "RESS " + this.trid++);
 
             this.syncEvents.invokeSyncProtocolEvent.WaitOne();
 
@@ -210,13 +209,11 @@ namespace ZaldeNex
 		/// </summary>
 		/// <param name="friend"></param>
 		/// <returns></returns>
-		public bool ChatRequest(ZaldeNex.Entity.Friend friend)
+		public bool ChatRequest(Friend friend)
 		{
 			try
 			{
-			    Socket socket = this.socket;
-			    object[] args = { "RESS ", this.trid++ };
-			    this.Send(socket, string.Concat(args));
+			    this.Send(this.socket, "RESS " + this.trid++);
 			    syncEvents.invokeSyncProtocolEvent.WaitOne();
 
 			    string[] arr = (string[]) this.chatRequestObject;
@@ -239,12 +236,10 @@ namespace ZaldeNex
 		/// <param name="ip"></param>
 		/// <param name="port"></param>
 		/// <param name="ress"></param>
-		public void SendINVT(ZaldeNex.Entity.Friend friend, string ip, string port, string ress)
+		public void SendINVT(Friend friend, string ip, string port, string ress)
 		{
-			string s = "INVT " + ZaldeNex.Entity.User.LoginUser.id + " " + ip + " " + port + " " + ress;
-			object[] args = { "CTOC ", this.trid++, " ", friend.id, " N ", s.Length, "\r\n", s };
-			string mailsend = string.Concat(args);
-			this.SendWithoutLine(socket, mailsend);
+			string s = "INVT " + User.LoginUser.id + " " + ip + " " + port + " " + ress;
+			this.SendWithoutLine(this.socket, "CTOC " + this.trid++ + " " + friend.id + " N " + s.Length + "\r\n" + s);
 		}
 
 		/// <summary>
@@ -255,15 +250,15 @@ namespace ZaldeNex
 		/// <param name="port"></param>
 		/// <param name="ress"></param>
 		/// <param name="bRequest"></param>
-		private void ConnectChat(ZaldeNex.Entity.Friend friend, string ip, string port, string ress, bool bRequest)
+		private void ConnectChat(Friend friend, string ip, string port, string ress, bool bRequest)
 		{
 			try
 			{
 				if (friend.chatForm == null)
 				{
-					friend.chatForm = new ZaldeNex.ChatForm((ZaldeNex.MainForm) this.listener, friend);
+					friend.chatForm = new ChatForm((MainForm) this.listener, friend);
 					friend.StartChatForm();
-					((ZaldeNex.MainForm) this.listener).chatFriendList.Add(friend);
+					((MainForm) this.listener).chatFriendList.Add(friend);
 				}
 				friend.chatForm.StartNetwork(ip, port, ress, bRequest);
 			}
@@ -288,7 +283,7 @@ namespace ZaldeNex
 		/// <returns></returns>
 		public string GetDate()
 		{
-			System.DateTime time = new System.DateTime(System.DateTime.Now.Ticks);
+			DateTime time = DateTime.Now;
 			string str = "";
 			str = str + time.Year;
 
@@ -309,7 +304,7 @@ namespace ZaldeNex
 		/// </summary>
 		/// <param name="memo"></param>
 		/// <returns></returns>
-		public bool SendMemo(ZaldeNex.Entity.Memo memo)
+		public bool SendMemo(Memo memo)
 		{
 			string date = this.GetDate();
 
@@ -331,9 +326,8 @@ namespace ZaldeNex
 			command += "font-style:\r\n";
 			command += "font-size:9\r\n";
 			command += "font-color:#050505\r\n";
-			command = command + "from:" + ZaldeNex.Entity.User.LoginUser.id + "\r\n";
-			string s = command;
-			command = s + "length:" + (bytes.Length + 1) + "\r\n";
+			command = command + "from:" + User.LoginUser.id + "\r\n";
+			command = command + "length:" + (bytes.Length + 1) + "\r\n";
 			command = command + "ref:" + memo.friend.id + "\r\n";
 			command += "session_id:658810\r\n";
 			command = command + "title:" + title + "\r\n";
@@ -352,10 +346,7 @@ namespace ZaldeNex
 		/// <param name="receiveFile"></param>
 		public void SendReceiveFileCommand(ReceiveFile receiveFile)
 		{
-			Socket socket = this.socket;
-			ReceiveFile file = receiveFile;
-
-			this.SendWithoutLine(socket, file.GetNEWCommand(this.trid++));
+			this.SendWithoutLine(this.socket, receiveFile.GetNEWCommand(this.trid++));
 		}
 
 		/// <summary>
@@ -523,8 +514,8 @@ namespace ZaldeNex
                 }
 				else if (code.StartsWith(NTFY) || code.StartsWith(INFY))
 				{
-					string[] strArray = str.Split(new char[] { ' ' });
-					ZaldeNex.Entity.Friend friendByID = ZaldeNex.Entity.Friend.GetFriendByID(strArray[2]);
+					string[] strArray = str.Split(' ');
+					Friend friendByID = Friend.GetFriendByID(strArray[2]);
 					if (friendByID != null)
 					{
 						char prev = friendByID.status;
@@ -537,7 +528,7 @@ namespace ZaldeNex
 				}
 				else if (code.StartsWith("RESS"))
 				{
-					string[] strArray = str.Split(new char[] { ' ' });
+					string[] strArray = str.Split(' ');
 					string[] result = new string[] { strArray[2], strArray[3], strArray[4] };
                     this.chatRequestObject = result;
 					this.syncEvents.invokeSyncProtocolEvent.Set();
@@ -549,26 +540,21 @@ namespace ZaldeNex
 						if (code.StartsWith("CTOC"))
 						{
 							// 새로운 대화 요청
-							EventHandler eventHandler = null;
-							string[] strArray = str.Split(new char[] { ' ' });
-							ZaldeNex.Entity.Friend friend = ZaldeNex.Entity.Friend.GetFriendByID(strArray[2]);
+							string[] strArray = str.Split(' ');
+							Friend friend = Friend.GetFriendByID(strArray[2]);
 							if (this.receivedString.IndexOf("INVT") != -1)
 							{
-								strArray = this.remainData.Split(new char[] { ' ' });
-								if (eventHandler == null)
-								{
-									eventHandler = (sender, e) => {
-										this.ConnectChat(friend, strArray[2], strArray[3], strArray[4], false);
-									};
-								}
-								
-								((ZaldeNex.MainForm) this.listener).BeginInvoke(eventHandler);
-								ZaldeNex.MainForm.main.soundHandle.SoundPlayRecvChat();
+								strArray = this.remainData.Split(' ');
+								EventHandler eventHandler = (sender, e) => {
+									this.ConnectChat(friend, strArray[2], strArray[3], strArray[4], false);
+								};
+								((MainForm) this.listener).BeginInvoke(eventHandler);
+								MainForm.main.soundHandle.SoundPlayRecvChat();
 							}
 							// 대화 수신
 							else if (this.receivedString.IndexOf("IMSG") != -1)
 							{
-								ZaldeNex.Entity.Memo memo = new ZaldeNex.Entity.Memo();
+								Memo memo = new Memo();
 								memo.friend = friend;
 
 								MemoryStream ms = new MemoryStream(this.receivedData);
@@ -585,7 +571,7 @@ namespace ZaldeNex
 										}
 										else if (temp.StartsWith("from"))
 										{
-											memo.friend = ZaldeNex.Entity.Friend.GetFriendByID(temp.Substring(temp.IndexOf(":") + 1));
+											memo.friend = Friend.GetFriendByID(temp.Substring(temp.IndexOf(":") + 1));
 										}
 										else if (temp.StartsWith("length"))
 										{
@@ -598,7 +584,7 @@ namespace ZaldeNex
 									}
 									string content = sr.ReadToEnd();
 									byte[] byteContent = Encoding.Default.GetBytes(content);
-									ZaldeNex.MainForm.main.soundHandle.SoundPlayRecvMemo();
+									MainForm.main.soundHandle.SoundPlayRecvMemo();
 									int count = Math.Min(Math.Max(memo.length, 0), byteContent.Length);
 									memo.content = Encoding.Default.GetString(byteContent, 0, count);
 									memo.content = memo.content.Replace("\n", "\r\n");
@@ -614,29 +600,27 @@ namespace ZaldeNex
 							// 파일 전송(NEW 수신)
 							else if (this.receivedString.IndexOf("REQC NEW") != -1)
 							{
-								strArray = this.remainData.Split(new char[] { ' ' });
-								ZaldeNex.SendFile.CURRENT_FILE.SetIPInfo(strArray[2]);
-								ZaldeNex.SendFile.CURRENT_FILE.SetDPCookie(strArray[3]);
-								this.SendREQCRES(ZaldeNex.SendFile.CURRENT_FILE);
+								strArray = this.remainData.Split(' ');
+								SendFile.CURRENT_FILE.SetIPInfo(strArray[2]);
+								SendFile.CURRENT_FILE.SetDPCookie(strArray[3]);
+								this.SendREQCRES(SendFile.CURRENT_FILE);
 							}
 							// 파일 전송, 받기 시작 명령
 							else if (this.receivedString.IndexOf("REQC RES") != -1)
 							{
-								strArray = this.remainData.Split(new char[] { ' ' });
+								strArray = this.remainData.Split(' ');
 								ReceiveFile file = ReceiveFile.CURRENT_FILE;
 								file.SetIPInfo(strArray[2]);
 								file.SetDPCookie(strArray[3]);
-                                Socket socket = this.socket;
-                                object[] args = { "REFR ", this.trid++, " ", file.friend.id };
-                                this.Send(socket, string.Concat(args));
+                                this.Send(this.socket, "REFR " + this.trid++ + " " + file.friend.id);
                             }
                             // 파일 전송 시작 명령, 받기를 위한 준비
 							else if (this.receivedString.IndexOf("REQC FR") != -1)
 							{
-								strArray = this.remainData.Split(new char[] { ' ' });
-								ZaldeNex.SendFile.CURRENT_FILE.SetFRIPInfo(strArray[2]);
-								ZaldeNex.SendFile.CURRENT_FILE.SetFRCookie(strArray[4]);
-								ZaldeNex.SendFile.CURRENT_FILE.StartSendFR();
+								strArray = this.remainData.Split(' ');
+								SendFile.CURRENT_FILE.SetFRIPInfo(strArray[2]);
+								SendFile.CURRENT_FILE.SetFRCookie(strArray[4]);
+								SendFile.CURRENT_FILE.StartSendFR();
                             }
 
 							this.remainData = "";
@@ -648,20 +632,16 @@ namespace ZaldeNex
 						}
 						else if (code.StartsWith("NNIK"))
 						{
-							string[] strArray = str.Split(new char[0]);
+							string[] strArray = str.Split();
 							this.listener.NetworkEvent("NNIK", strArray[2], strArray[3]);
 						}
                         else if (code.StartsWith("KILL"))
 						{
-							EventHandler eventHandler = null;
-                            if (eventHandler == null)
+                            EventHandler eventHandler = (sender, e) =>
                             {
-                                eventHandler = (sender, e) =>
-                                {
-                                    ZaldeNex.MainForm.main.Kill();
-                                };
-                            }
-                            ((ZaldeNex.MainForm) this.listener).BeginInvoke(eventHandler);
+                                MainForm.main.Kill();
+                            };
+                            ((MainForm) this.listener).BeginInvoke(eventHandler);
 						}
 						else if (code.StartsWith("PNAK"))
 						{
@@ -669,10 +649,10 @@ namespace ZaldeNex
 						}
 						else if (code.StartsWith("REFR"))
 						{
-							string[] strArray = str.Split(new char[] { ' ' });
-							ZaldeNex.ReceiveFile.CURRENT_FILE.SetFRIPInfo(strArray[2] + ":" + strArray[3]);
-							ZaldeNex.ReceiveFile.CURRENT_FILE.SetFRCookie(strArray[4]);
-							ZaldeNex.ReceiveFile.CURRENT_FILE.StartReceiveFR();
+							string[] strArray = str.Split(' ');
+							ReceiveFile.CURRENT_FILE.SetFRIPInfo(strArray[2] + ":" + strArray[3]);
+							ReceiveFile.CURRENT_FILE.SetFRCookie(strArray[4]);
+							ReceiveFile.CURRENT_FILE.StartReceiveFR();
 						}
 					}
 				}
@@ -688,10 +668,8 @@ namespace ZaldeNex
 		/// </summary>
 		public void ChangeUserNick()
 		{
-			string newNick = ZaldeNex.MainForm.main.GetProtocolString(ZaldeNex.Entity.User.LoginUser.nick);
-			Socket socket = this.socket;
-			object[] args = { "CNIK ", this.trid++, " ", newNick };
-			this.Send(socket, string.Concat(args));
+			string newNick = MainForm.main.GetProtocolString(User.LoginUser.nick);
+			this.Send(this.socket, "CNIK " + this.trid++ + " " + newNick);
 		}
 
 		/// <summary>
@@ -700,9 +678,7 @@ namespace ZaldeNex
 		/// <param name="c"></param>
 		public void SendONST(char c)
 		{
-			Socket socket = this.socket;
-			object[] args = { "ONST ", this.trid++, " ", c, " 0" };
-			this.Send(socket, string.Concat(args));
+			this.Send(this.socket, "ONST " + this.trid++ + " " + c + " 0");
 		}
 
 		/// <summary>
@@ -715,7 +691,7 @@ namespace ZaldeNex
 			string result;
 			try
 			{
-                this.Send(client, "PVER " + this.trid++ + " 3.871 3.0");
+                this.Send(client, "PVER " + this.trid++ + " " + VER + " 3.0");
 				result = this.ReceiveTotal(client);
 				if (result.StartsWith(PVER))
 				{
@@ -770,20 +746,18 @@ namespace ZaldeNex
 			Socket returnSocket;
 			try
 			{
-                Socket socket = client;
-                object[] args = { "REQS ", this.trid++, " DES ", id };
-                this.Send(socket, string.Concat(args));
+                this.Send(client, "REQS " + this.trid++ + " DES " + id);
                 c = this.ReceiveTotal(client);
                 if (!c.StartsWith(REQS))
 				{
 					return null;
 				}
-				string[] strArray = c.Split(new char[] { ' ' });
+				string[] strArray = c.Split(' ');
 				string address = strArray[3];
 				int port = int.Parse(strArray[4]);
 
 				IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(address), port);
-				Socket reqsTargetIPSocket = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
+				Socket reqsTargetIPSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				reqsTargetIPSocket.Connect(remoteEP);
 
 				if (!reqsTargetIPSocket.Connected)
@@ -811,7 +785,7 @@ namespace ZaldeNex
 		{
 			try
 			{
-				string[] strArray = id.Split(new char[] { '@' });
+				string[] strArray = id.Split('@');
 				string str = "";
 				if (strArray[1] == "nate.com")
 				{
@@ -823,13 +797,11 @@ namespace ZaldeNex
 				}
 
 				str = this.MD5HashCrypt(str).ToLower();
-				Socket socket = this.socket;
-				object[] args = { "LSIN ", this.trid++, " ", id, " ", str, " MD5 ", VER, " UTF8" };
-				this.Send(socket, string.Concat(args));
+				this.Send(this.socket, "LSIN " + this.trid++ + " " + id + " " + str + " MD5 " + VER + " UTF8");
 				str = this.ReceiveTotal(this.socket);
 
-				strArray = str.Split(new char[] { ' ' });
-				ZaldeNex.Entity.User user = new ZaldeNex.Entity.User(strArray, isOffline);
+				strArray = str.Split(' ');
+				User user = new User(strArray, isOffline);
 				this.listener.NetworkEvent(LSIN, user, null);
 			}
 			catch
@@ -864,7 +836,7 @@ namespace ZaldeNex
 		{
 			try
 			{
-				ZaldeNex.Entity.Friend.FriendList.Clear();
+				Friend.FriendList.Clear();
                 this.Send(this.socket, "LIST " + this.trid++);
 
 				string str;
@@ -872,11 +844,11 @@ namespace ZaldeNex
 				do
 				{
 					str = this.ReceiveLine(this.socket);
-					strArray = str.Split(new char[] { ' ' });
+					strArray = str.Split(' ');
 					if (strArray.Length == 4)
                         break;
                     
-					new ZaldeNex.Entity.Friend(strArray);
+					new Friend(strArray);
 				}
 				while (int.Parse(strArray[2]) != (int.Parse(strArray[3]) - 1));
 				while (this.socket.Available != 0)
@@ -884,8 +856,8 @@ namespace ZaldeNex
 					str = this.ReceiveLine(this.socket);
 					if (str.StartsWith(INFY))
 					{
-						string[] strArray2 = str.Split(new char[] { ' ' });
-						ZaldeNex.Entity.Friend friendByID = ZaldeNex.Entity.Friend.GetFriendByID(strArray2[2]);
+						string[] strArray2 = str.Split(' ');
+						Friend friendByID = Friend.GetFriendByID(strArray2[2]);
 						if (friendByID != null)
 						{
 							friendByID.status = strArray2[3][0];
@@ -898,7 +870,7 @@ namespace ZaldeNex
 					}
 					break;
 				}
-				this.listener.NetworkEvent(LIST, ZaldeNex.Entity.Friend.FriendList, null);
+				this.listener.NetworkEvent(LIST, Friend.FriendList, null);
 			}
 			catch
 			{
@@ -913,7 +885,7 @@ namespace ZaldeNex
 		{
 			try
 			{
-				ZaldeNex.Entity.Group.GroupList.Clear();
+				Group.GroupList.Clear();
                 this.Send(this.socket, "GLST " + this.trid++);
 				while (true)
 				{
@@ -928,17 +900,19 @@ namespace ZaldeNex
 					}
 				}
 				
-				string str2; string[] strArray; do
+				string str2;
+				string[] strArray;
+				do
 				{
 					str2 = this.ReceiveLine(this.socket);
-					strArray = str2.Split(new char[] { ' ' });
+					strArray = str2.Split(' ');
 					if (strArray[4] == "Y")
 					{
-						new ZaldeNex.Entity.Group(strArray);
+						new Group(strArray);
 					}
 					else
 					{
-						ZaldeNex.Entity.Group.AddFriend(strArray[6].Trim(), strArray[5]);
+						Group.AddFriend(strArray[6].Trim(), strArray[5]);
 					}
 				}
 				while (int.Parse(strArray[2]) != (int.Parse(strArray[3]) - 1));
@@ -964,9 +938,7 @@ namespace ZaldeNex
 			try
 			{
 				char status = bShadowLogin ? 'X' : 'O';
-                Socket socket = this.socket;
-                object[] args = { "ONST ", this.trid++, " ", status, " 0" };
-                this.Send(socket, string.Concat(args));
+                this.Send(this.socket, "ONST " + this.trid++ + " " + status + " 0");
 				this.ReceiveLine(this.socket);
 				this.listener.NetworkEvent(ONST, null, null);
 			}
