@@ -58,7 +58,7 @@ namespace ZaldeNex.Util
 
 		public Bitmap GetImage(string str)
 		{
-			string path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + "\\" + IMAGE_PATH + "\\" + str;
+			string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + "\\" + IMAGE_PATH + "\\" + str;
 			
 			if(!File.Exists(path))
 				return null;
@@ -67,10 +67,10 @@ namespace ZaldeNex.Util
 
 			byte [] temp = new byte[fs.Length];
 
-			uint index = 0;
+			int index = 0;
 			do
 			{
-				index += (uint)fs.Read(temp, (int)index, temp.Length-(int)index);
+				index += fs.Read(temp, index, temp.Length-index);
 			}
 			while(temp.Length > index);
 

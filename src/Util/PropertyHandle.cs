@@ -12,13 +12,13 @@ namespace ZaldeNex.Util
 	public class PropertyHandle
 	{
 		private const string propertyFile = "property.txt";
-		private int PROPERTY_COUNT = 10;
+		private const int PROPERTY_COUNT = 10;
 		private string [,] propertyList;
 		private MainForm main;
 
 		public PropertyHandle(MainForm main)
 		{
-			propertyList = new String [10,3];
+			propertyList = new String [PROPERTY_COUNT,3];
 			propertyList[0,0] = "DefaultConnectURL";
 			propertyList[0,1] = "http://chat.example/ZaldeNex.dummy";
 			propertyList[0,2] = "";
@@ -64,14 +64,14 @@ namespace ZaldeNex.Util
 		private void AssignVariable()
 		{
 			main.defaultURL = propertyList[0,2];
-			main.useDefaultConnect = propertyList[1,2].ToLower() == "true" ? true : false;
+			main.useDefaultConnect = propertyList[1,2].ToLower() == "true";
 			main.id1 = propertyList[2,2];
 			main.id2 = propertyList[3,2];
 			main.pw = Unprotect(propertyList[4,2]);
 			// An entry the file lacks is empty and takes its default.
 			main.howToFriendNameShow = int.Parse(propertyList[5,2] == "" ? propertyList[5,1] : propertyList[5,2]);
 			main.howToGrouping = int.Parse(propertyList[6,2] == "" ? propertyList[6,1] : propertyList[6,2]);
-			main.soundPlay = propertyList[7,2].ToLower() == "on" ? true : false;
+			main.soundPlay = propertyList[7,2].ToLower() == "on";
 			main.loginServer = propertyList[9,2];
 
 			try
@@ -246,11 +246,7 @@ namespace ZaldeNex.Util
 				StreamWriter sw = new StreamWriter (path, false, System.Text.Encoding.UTF8);
 
 				byte [] tempBytes = memStream.ToArray();
-				string aa = System.Text.Encoding.GetEncoding(949).GetString(tempBytes, 0, tempBytes.Length);
-
-				char [] temp2 = aa.ToCharArray ();
-
-				sw.Write(temp2, 0, temp2.Length);
+				sw.Write(System.Text.Encoding.GetEncoding(949).GetString(tempBytes, 0, tempBytes.Length));
 
 				sw.Flush ();
 				sw.Close();
