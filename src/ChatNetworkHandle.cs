@@ -53,7 +53,7 @@ namespace ZaldeNex
 			Send("");
 		}
 
-public void SendChat(string str)
+		public void SendChat(string str)
 		{
 			Thread.Sleep(200);
 

@@ -225,13 +225,13 @@ namespace ZaldeNex
 				this.BeginInvoke( new EventHandler(delegate(object sender, EventArgs ea)
 					{
 						ChangeProgress(transferFile);						
-			}));
+					}));
 
 			}
 			else
 			{
 
-this.BeginInvoke( new EventHandler(delegate(object sender, EventArgs ea)
+				this.BeginInvoke( new EventHandler(delegate(object sender, EventArgs ea)
 					{
 						ChangeStatus(transferFile);						
 					}));

@@ -755,7 +755,7 @@ namespace ZaldeNex
                 char status = (char)obj2;
                 // The status is stored at once, but the title pane and menu checks are refreshed
                 // later, on the form's thread.
-                ZaldeNex.Entity.User.LoginUser.status = status;
+                User.LoginUser.status = status;
                 EventHandler m = delegate
                 {
                     this.StatusChange();

@@ -33,7 +33,7 @@ namespace ZaldeNex
 			profile += "생일   : " + friend.birthday + " (" + (friend.bLunar ? "-" : "+") + ")\r\n\r\n";
 			profile += "핸드폰 : " + friend.phone + "\r\n\r\n";
 			profile += "e메일  : " + friend.email + "\r\n\r\n";			
-			profile += "싸이   : " + friend.GetCYURL() +"";
+			profile += "싸이   : " + friend.GetCYURL();
 
 			this.profileTextBox.Text = profile;
 		}

@@ -2,14 +2,15 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using System.Net;
+using ZaldeNex.Entity;
 
 namespace ZaldeNex {
 	public class ReceiveFile : TransferFile {
 
 		public static ReceiveFile CURRENT_FILE;
 
-		public ReceiveFile(string filename, ZaldeNex.Entity.Friend friend) {
-			this.filename = filename.Replace("%20", " "); ;
+		public ReceiveFile(string filename, Friend friend) {
+			this.filename = filename.Replace("%20", " ");
 			this.friend = friend;
             SetStatus(FileStatus.RECEIVE_USER_NOT_SELECT);
 			MakeNode();
@@ -29,7 +30,7 @@ namespace ZaldeNex {
 			sb.Append("REQC NEW ");
 			sb.Append(addressList[0].ToString() + ":5004 ");
 
-			string dpcookie = Entity.User.LoginUser.uid + ":" + MainForm.main.REQC_NUMBER++;
+			string dpcookie = User.LoginUser.uid + ":" + MainForm.main.REQC_NUMBER++;
 			SetDPCookie(dpcookie);
 			sb.Append(dpcookie);
 			string body = sb.ToString();

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Text;
 using Microsoft.WindowsCE.Forms;
+using ZaldeNex.Entity;
 
 
 namespace ZaldeNex
@@ -220,7 +221,7 @@ namespace ZaldeNex
         #endregion
 
         private MainForm main;
-        private ZaldeNex.Entity.Friend friend;
+        private Friend friend;
         private System.Windows.Forms.TextBox contentTextBox;
         private System.Windows.Forms.MenuItem sendMenu;
         private System.Windows.Forms.MenuItem closeMenu;
@@ -261,7 +262,7 @@ namespace ZaldeNex
 
         #region Method
 
-        public void SetFriend(ZaldeNex.Entity.Friend friend)
+        public void SetFriend(Friend friend)
         {
             this.friend = friend;
             if (friend == null)
@@ -273,7 +274,7 @@ namespace ZaldeNex
                 toTextBox.Text = friend.phone;
             }
 
-            fromTextBox.Text = ZaldeNex.Entity.User.LoginUser.phone;
+            fromTextBox.Text = User.LoginUser.phone;
             contentTextBox.Text = "";
 
             previewTextBox.Text = "";
@@ -521,8 +522,8 @@ namespace ZaldeNex
 
             try
             {
-                url = "http://sms.nate.com/nateon30/nateonsms.jsp?TICKET=" + ZaldeNex.Entity.User.LoginUser.ticket
-                    + "&ID=" + ZaldeNex.Entity.User.LoginUser.id + "&mobile=";
+                url = "http://sms.nate.com/nateon30/nateonsms.jsp?TICKET=" + User.LoginUser.ticket
+                    + "&ID=" + User.LoginUser.id + "&mobile=";
 
                 req = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(url);
                 req.Method = "GET";
@@ -573,7 +574,7 @@ namespace ZaldeNex
                 url = "http://sms.nate.com/nateon2007/sms.jsp";
                 sb = new System.Text.StringBuilder();
                 sb.Append("mobile=");
-                sb.Append("&ticket=" + ZaldeNex.Entity.User.LoginUser.ticket);
+                sb.Append("&ticket=" + User.LoginUser.ticket);
                 byte[] data = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
 
                 req = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(url);

@@ -2,13 +2,14 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
+using ZaldeNex.Entity;
 
 namespace ZaldeNex {
 	public class SendFile : TransferFile, NetworkListener {
 
 		public static SendFile CURRENT_FILE;
 
-		public SendFile(string filename, ZaldeNex.Entity.Friend friend) {
+		public SendFile(string filename, Friend friend) {
 			this.filename = filename;
 			this.friend = friend;
 			SetStatus(FileStatus.SEND_FRIEND_NOT_SELECT);
@@ -19,7 +20,7 @@ namespace ZaldeNex {
 
 		//FILE REQUEST%09{filecount}%09{name}|{size}|{cookie}
 		public string GetRequestCommand(int trid) {
-			System.IO.FileInfo file = new System.IO.FileInfo(filename);
+			FileInfo file = new FileInfo(filename);
 			if (filesize == 0) filesize = file.Length;
 			StringBuilder sb = new StringBuilder();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Windows.Forms;
+using ZaldeNex.Entity;
 
 namespace ZaldeNex {
     public class TransferFile{
@@ -9,7 +10,7 @@ namespace ZaldeNex {
         protected long filesize;
         protected string sscookie;
         protected string dpcookie;
-        public ZaldeNex.Entity.Friend friend;
+        public Friend friend;
         public FileTransferNetwork network;
         protected string ip;
         protected int port;
@@ -46,7 +47,7 @@ namespace ZaldeNex {
             if (sscookie == null) {
                 Random r = new Random();
                 StringBuilder sb = new StringBuilder();
-                sb.Append(r.Next(1000) + ":" + ZaldeNex.Entity.User.LoginUser.uid + ":");
+                sb.Append(r.Next(1000) + ":" + User.LoginUser.uid + ":");
 
                 int rint = 0;
                 do {
@@ -100,7 +101,7 @@ namespace ZaldeNex {
             StringBuilder sb = new StringBuilder();
             sb.Append("ATHC ");
             sb.Append("0 ");
-            sb.Append(Entity.User.LoginUser.id + " ");
+            sb.Append(User.LoginUser.id + " ");
             sb.Append(friend.id + " ");
             sb.Append(dpcookie + " ");
             if (bFR) sb.Append(frcookie + " ");

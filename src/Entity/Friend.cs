@@ -156,11 +156,11 @@ namespace ZaldeNex.Entity
 			}
 			else if(howToNickShow == 2)
 			{
-				return this.name + " " + this.id + "";
+				return this.name + " " + this.id;
 			}
 			else if(howToNickShow == 3)
 			{
-				return this.name + " " + this.nick + "";
+				return this.name + " " + this.nick;
 			}
 
 			return this.name;
