@@ -68,11 +68,11 @@ namespace ZaldeNex
         private PictureBox statusPictureBox;
         private Label nickLabel;
         private TreeView friendListView;
-        private MenuItem menuItem1;
-        private MenuItem menuItem2;
+        private MenuItem friendMenu;
+        private MenuItem menuMenu;
         private MenuItem exitMenu;
         private MenuItem logoutMenu;
-        private MenuItem menuItem5;
+        private MenuItem statusMenu;
         private MenuItem changeNickMenu;
         private MenuItem chatMenu;
         private MenuItem memoMenu;
@@ -151,7 +151,7 @@ namespace ZaldeNex
         private void InitializeComponent()
         {
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.friendMenu = new System.Windows.Forms.MenuItem();
             this.chatMenu = new System.Windows.Forms.MenuItem();
             this.memoMenu = new System.Windows.Forms.MenuItem();
             this.smsMenu = new System.Windows.Forms.MenuItem();
@@ -161,8 +161,8 @@ namespace ZaldeNex
             this.menuItem3 = new System.Windows.Forms.MenuItem();
             this.fileTransMenu = new System.Windows.Forms.MenuItem();
             this.selectChatMenu = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
-            this.menuItem5 = new System.Windows.Forms.MenuItem();
+            this.menuMenu = new System.Windows.Forms.MenuItem();
+            this.statusMenu = new System.Windows.Forms.MenuItem();
             this.statusOmenu = new System.Windows.Forms.MenuItem();
             this.statusAmenu = new System.Windows.Forms.MenuItem();
             this.statusBmenu = new System.Windows.Forms.MenuItem();
@@ -187,22 +187,22 @@ namespace ZaldeNex
             // 
             // mainMenu1
             // 
-            this.mainMenu1.MenuItems.Add(this.menuItem1);
-            this.mainMenu1.MenuItems.Add(this.menuItem2);
+            this.mainMenu1.MenuItems.Add(this.friendMenu);
+            this.mainMenu1.MenuItems.Add(this.menuMenu);
             // 
-            // menuItem1
+            // friendMenu
             // 
-            this.menuItem1.MenuItems.Add(this.chatMenu);
-            this.menuItem1.MenuItems.Add(this.memoMenu);
-            this.menuItem1.MenuItems.Add(this.smsMenu);
-            this.menuItem1.MenuItems.Add(this.menuItem6);
-            this.menuItem1.MenuItems.Add(this.cyMenu);
-            this.menuItem1.MenuItems.Add(this.infoMenu);
-            this.menuItem1.MenuItems.Add(this.menuItem3);
-            this.menuItem1.MenuItems.Add(this.fileTransMenu);
-            this.menuItem1.MenuItems.Add(this.selectChatMenu);
-            this.menuItem1.Text = "친구";
-            this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            this.friendMenu.MenuItems.Add(this.chatMenu);
+            this.friendMenu.MenuItems.Add(this.memoMenu);
+            this.friendMenu.MenuItems.Add(this.smsMenu);
+            this.friendMenu.MenuItems.Add(this.menuItem6);
+            this.friendMenu.MenuItems.Add(this.cyMenu);
+            this.friendMenu.MenuItems.Add(this.infoMenu);
+            this.friendMenu.MenuItems.Add(this.menuItem3);
+            this.friendMenu.MenuItems.Add(this.fileTransMenu);
+            this.friendMenu.MenuItems.Add(this.selectChatMenu);
+            this.friendMenu.Text = "친구";
+            this.friendMenu.Click += new System.EventHandler(this.friendMenu_Click);
             // 
             // chatMenu
             // 
@@ -247,25 +247,25 @@ namespace ZaldeNex
             this.selectChatMenu.Text = "대화창 선택";
             this.selectChatMenu.Click += new System.EventHandler(this.selectChatMenu_Click);
             // 
-            // menuItem2
+            // menuMenu
             // 
-            this.menuItem2.MenuItems.Add(this.menuItem5);
-            this.menuItem2.MenuItems.Add(this.changeNickMenu);
-            this.menuItem2.MenuItems.Add(this.zaldenexOptionMenu);
-            this.menuItem2.MenuItems.Add(this.menuItem11);
-            this.menuItem2.MenuItems.Add(this.logoutMenu);
-            this.menuItem2.MenuItems.Add(this.exitMenu);
-            this.menuItem2.Text = "메뉴";
+            this.menuMenu.MenuItems.Add(this.statusMenu);
+            this.menuMenu.MenuItems.Add(this.changeNickMenu);
+            this.menuMenu.MenuItems.Add(this.zaldenexOptionMenu);
+            this.menuMenu.MenuItems.Add(this.menuItem11);
+            this.menuMenu.MenuItems.Add(this.logoutMenu);
+            this.menuMenu.MenuItems.Add(this.exitMenu);
+            this.menuMenu.Text = "메뉴";
             // 
-            // menuItem5
+            // statusMenu
             // 
-            this.menuItem5.MenuItems.Add(this.statusOmenu);
-            this.menuItem5.MenuItems.Add(this.statusAmenu);
-            this.menuItem5.MenuItems.Add(this.statusBmenu);
-            this.menuItem5.MenuItems.Add(this.statusPmenu);
-            this.menuItem5.MenuItems.Add(this.statusMmenu);
-            this.menuItem5.MenuItems.Add(this.statusXmenu);
-            this.menuItem5.Text = "상태설정";
+            this.statusMenu.MenuItems.Add(this.statusOmenu);
+            this.statusMenu.MenuItems.Add(this.statusAmenu);
+            this.statusMenu.MenuItems.Add(this.statusBmenu);
+            this.statusMenu.MenuItems.Add(this.statusPmenu);
+            this.statusMenu.MenuItems.Add(this.statusMmenu);
+            this.statusMenu.MenuItems.Add(this.statusXmenu);
+            this.statusMenu.Text = "상태설정";
             // 
             // statusOmenu
             // 
@@ -604,8 +604,8 @@ namespace ZaldeNex
             else
             {
                 this.Controls.Add(this.friendPanel);
-                this.mainMenu1.MenuItems.Add(this.menuItem1);
-                this.mainMenu1.MenuItems.Add(this.menuItem2);
+                this.mainMenu1.MenuItems.Add(this.friendMenu);
+                this.mainMenu1.MenuItems.Add(this.menuMenu);
                 this.friendListView.Focus();
              }
 
@@ -996,7 +996,7 @@ namespace ZaldeNex
         {
         }
 
-        private void menuItem1_Click(object sender, EventArgs e)
+        private void friendMenu_Click(object sender, EventArgs e)
         {
             
         }
