@@ -28,8 +28,8 @@ namespace ZaldeNex{
 		protected NetworkListener listener;
 		
 		protected NetworkSyncEvents syncEvents;
-		protected System.Threading.Thread receiveThread;
-		protected System.Threading.Thread processThread;
+		protected Thread receiveThread;
+		protected Thread processThread;
 		protected Socket socket;
 		
 		protected Queue<string> queue;
